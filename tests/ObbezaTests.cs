@@ -1,4 +1,3 @@
-using Obbeza;
 using Xunit;
 
 namespace Obbeza.Tests;
