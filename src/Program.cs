@@ -6,8 +6,8 @@ using Parallel = System.Threading.Tasks.Parallel;
 internal class Program
 {
     /// <summary>
-    /// Matched against the lowercased input, so "Q" or "EXIT" also end the loop. A null input at
-    /// end of stream matches no word here.
+    /// Matched against the lowercased input, so "Q" or "EXIT" also end the loop. End of input
+    /// (null) ends it too.
     /// </summary>
     private static readonly string[] exitText = { "exit", "quit", "q", "x" };
     private static readonly string[] scanText = { "scan", "search", "connect", "c", "s", "f", "find", };
@@ -32,7 +32,7 @@ internal class Program
 
     /// <summary>
     /// Scans once before the first prompt so HasPort reflects the attached hardware. The loop then
-    /// runs until an exit word is entered.
+    /// runs until an exit word is entered or the input ends.
     /// </summary>
     public static async Task Start(Scan scanner)
     {
@@ -61,7 +61,7 @@ internal class Program
             var input = Console.ReadLine();
             var command = input?.ToLower();
 
-            if (exitText.Contains(command))
+            if (input is null || exitText.Contains(command))
             {
                 break;
             }
@@ -82,7 +82,7 @@ internal class Program
                 input = Console.ReadLine();
                 command = input?.ToLower();
 
-                if (exitText.Contains(command))
+                if (input is null || exitText.Contains(command))
                 {
                     break;
                 }
@@ -98,7 +98,7 @@ internal class Program
             }
             else
             {
-                Console.WriteLine($"Invalid button {pin}. ");
+                Console.WriteLine($"Invalid button {input}. ");
             }
         }
     }

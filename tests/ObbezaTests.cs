@@ -20,6 +20,15 @@ public class ObbezaTests
         Assert.Contains("Connected.", text);
         Assert.Single(text.Split("Button updated.").Skip(1));
         Assert.Contains("Invalid button 9.", text);
+
+        // End of input at the text prompt ends the loop and sends no label.
+        output = new StringWriter();
+        Console.SetOut(output);
+        Console.SetIn(new StringReader("4\n"));
+
+        await Program.Start(new Scan()).WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.DoesNotContain("Button updated.", output.ToString());
     }
 
     [Fact]

@@ -16,7 +16,7 @@ internal class Scan
 	/// "0" means no port; HasPort and UpdateDevice both test against it.
 	/// </summary>
 	private string port = "0";
-    private List<string> availablePorts = [];
+    private ConcurrentQueue<string> availablePorts = [];
 
     /// <summary>
     /// The first port that answered the probe, or "0" when none did.
@@ -64,7 +64,7 @@ internal class Scan
 
                     // If several ports answer, port keeps whichever one finished last.
                     port = portName;
-                    availablePorts.Add(portName);
+                    availablePorts.Enqueue(portName);
                 }
                 catch (Exception) { }
                 finally
