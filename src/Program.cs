@@ -1,7 +1,6 @@
 using Obbeza;
 using obbeza.Models;
 using Microsoft.Extensions.DependencyInjection;
-using Parallel = System.Threading.Tasks.Parallel;
 
 internal class Program
 {
