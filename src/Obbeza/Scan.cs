@@ -110,9 +110,9 @@ internal class Scan
                     Thread.Sleep(300);
                     // Most messages with simple you will get a confirmation ACK message of 
                     // “!” meaning the the message was received in good order by the keypad. 
-                    var i = serialPort.ReadByte();
+                    var reply = serialPort.ReadByte();
 
-                    if (i == -1 || (char)i != '!')
+                    if (reply == -1 || (char)reply != '!')
                     {
                         // Reads the rest of the line to show what the keypad sent instead. With no
                         // newline, this waits up to the 6 s timeout.
