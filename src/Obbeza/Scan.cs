@@ -121,8 +121,7 @@ internal class Scan
                     }
                     else
                     {
-                        response = "Button updated. ";
-                        result = new Result(1, response);
+                        result = new Result(1, "Button updated. ");
                     }
                 }
                 catch (Exception ex)
